@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using NDesk.Options;
+using Mono.Options;
 
 namespace xml2xlsx
 {
