@@ -161,7 +161,7 @@ namespace xml2xlsx
             {
                 listener.Prefixes.Add(url);
                 listener.Start();
-                Task server = Serve(listener);
+                _ = Serve(listener);
 
                 Assert.Contains("(401)", Run("-u", url + "items.xml", "-x", "-s", "user", "-p", "wrong", "-f", downloadPath, "-e", "item").Output);
                 Assert.Empty(XlsxFiles());
